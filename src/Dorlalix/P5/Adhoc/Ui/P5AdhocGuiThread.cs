@@ -1,0 +1,98 @@
+namespace Dorlalix.P5.Adhoc.Ui
+{
+  public class P5AdhocGuiThread : IAdhocGuiThread
+  {
+    public static P5AdhocGuiThread INST;
+    private unsafe GuiThreadWnd* wnd;
+
+    /// <summary>
+    /// Only the first call creates and registers the instance. Later calls return as soon as a
+    /// global instance exists.
+    /// </summary>
+    public static void Initialize()
+    {
+      if (!object.ReferenceEquals(null, AdhocGuiThread.GetInstance()))
+        return;
+      P5AdhocGuiThread.INST = new P5AdhocGuiThread();
+      AdhocGuiThread.Initialize(P5AdhocGuiThread.INST);
+    }
+
+    /// <summary>
+    /// The managed work item is wrapped in an 8-byte native holder so its address can travel in the
+    /// message's lParam.
+    /// </summary>
+    public virtual unsafe void SyncExecute(GuiThreadWorkItem wotkItem)
+    {
+      GuiThreadWorkItemHolder* workItemHolderPtr = (GuiThreadWorkItemHolder*) Module1.@new(8U);
+      bool flag = false;
+      GuiThreadWorkItemHolder* lParam;
+      try
+      {
+        if (workItemHolderPtr != null)
+        {
+          lParam = Module1.avl(workItemHolderPtr, wotkItem);
+          flag = true;
+        }
+        else
+        {
+          // If allocation failed, a null lParam is still sent, so the handler must accept zero.
+          lParam = (GuiThreadWorkItemHolder*) 0;
+          flag = true;
+        }
+      }
+      finally
+      {
+        // The holder is deleted only if avl threw before the flag was set.
+        if (!flag)
+          Module1.delete((void*) workItemHolderPtr);
+      }
+      // SendMessage blocks until the interface thread has run the item. Message 273 is WM_COMMAND
+      // with id 1, handled by the GuiThreadWnd at offset 32.
+      Module1.SendMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) lParam);
+    }
+
+    public unsafe void SyncExecute(GuiThreadWorker* wotkItem)
+    {
+      Module1.SendMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) wotkItem);
+    }
+
+    /// <summary>
+    /// PostMessage returns at once, so the receiving window takes ownership of the holder after
+    /// posting.
+    /// </summary>
+    public virtual unsafe void AsyncExecute(GuiThreadWorkItem wotkItem)
+    {
+      GuiThreadWorkItemHolder* workItemHolderPtr = (GuiThreadWorkItemHolder*) Module1.@new(8U);
+      bool flag = false;
+      GuiThreadWorkItemHolder* lParam;
+      try
+      {
+        if (workItemHolderPtr != null)
+        {
+          lParam = Module1.avl(workItemHolderPtr, wotkItem);
+          flag = true;
+        }
+        else
+        {
+          lParam = (GuiThreadWorkItemHolder*) 0;
+          flag = true;
+        }
+      }
+      finally
+      {
+        if (!flag)
+          Module1.delete((void*) workItemHolderPtr);
+      }
+      Module1.PostMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) lParam);
+    }
+
+    /// <summary>
+    /// The native worker pointer is passed as is. The caller must keep it alive until the posted
+    /// message is handled.
+    /// </summary>
+    public unsafe void AsyncExecute(GuiThreadWorker* wotkItem)
+    {
+      Module1.PostMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) wotkItem);
+    }
+  }
+}
