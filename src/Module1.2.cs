@@ -53,7 +53,7 @@ internal partial class Module1 {
     internal static unsafe bool CanCreate(AdhocTableVisualizerWndFactory* self, Dorlalix.P5.Adhoc.Kernel.Impl.Visual.AdhocVisualizer model) { bool canCreate; if (object.ReferenceEquals(null, model)) { canCreate = false; } else { canCreate = typeof(Dorlalix.P5.Adhoc.Kernel.Impl.Visual.AdhocTableVisualizer).IsAssignableFrom(model.GetType()); } return canCreate; }
     internal static unsafe AdhocReportWnd* GetReportWnd(AdhocViewWnd* self) { return *(AdhocReportWnd**)((nint)self + 116); }
     internal static unsafe void OnViewChanged(AdhocViewWnd* self) { }
-    internal static unsafe AdhocVisualItemWnd* GetRootItemWnd(AdhocViewWnd* self) { return *(AdhocVisualItemWnd**)((nint)self + 112); }
+    internal static unsafe AdhocVisualItemWnd* GetRootItemWnd(AdhocViewWnd* self) { return (AdhocVisualItemWnd*)*(int*)((nint)self + 112); }
     /// <summary>
     /// The stored value at offset 96 is passed through, so callers change only the rectangle.
     /// </summary>

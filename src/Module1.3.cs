@@ -65,14 +65,14 @@ internal partial class Module1
   {
     uint p = (uint) *(int*) ((byte*) i + 4);
     // The array grows only when the count has reached capacity. If that fails, the call passes
-    // E_OUTOFMEMORY to asy before anything is written.
+    // E_OUTOFMEMORY to ThrowOleExceptionFromHR before anything is written.
     if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowViewFactories((ATL.fn*) i, p + 1U))
-      Module1.asy(-2147024882);
+      Module1.ThrowOleExceptionFromHR(-2147024882);
     IAdhocViewFactory** s = (IAdhocViewFactory**) (p * 4U + (uint) *(int*) i);
     // The count still goes up when the slot pointer is null, so the count and the stored entries
     // can differ.
     if (s != null)
-      *s = factory;
+      *(int*) s = (int) factory;
     *(int*) ((byte*) i + 4) = *(int*) ((byte*) i + 4) + 1;
   }
 
@@ -144,9 +144,9 @@ internal partial class Module1
         if (p == null)
           return false;
         // Only the first count entries are copied. calloc leaves the rest zero.
-        Module1.CopyViewFactories(p, *(IAdhocViewFactory***) i, (uint) *(int*) ((byte*) i + 4));
-        Module1.free(*(void**) i);
-        *(IAdhocViewFactory***) i = p;
+        Module1.CopyViewFactories(p, (IAdhocViewFactory**) *(int*) i, (uint) *(int*) ((byte*) i + 4));
+        Module1.free((void*) *(int*) i);
+        *(int*) i = (int) p;
         *(int*) ((byte*) i + 8) = (int) s;
       }
     }
@@ -213,10 +213,10 @@ internal partial class Module1
   {
     uint p = (uint) *(int*) ((byte*) i + 4);
     if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowVisualizerWndFactories((ATL.fr*) i, p + 1U))
-      Module1.asy(-2147024882);
+      Module1.ThrowOleExceptionFromHR(-2147024882);
     IAdhocVisualizerWndFactory** s = (IAdhocVisualizerWndFactory**) (p * 4U + (uint) *(int*) i);
     if (s != null)
-      *s = factory;
+      *(int*) s = (int) factory;
     *(int*) ((byte*) i + 4) = *(int*) ((byte*) i + 4) + 1;
   }
 
@@ -276,9 +276,9 @@ internal partial class Module1
         IAdhocVisualizerWndFactory** p = (IAdhocVisualizerWndFactory**) Module1.calloc(s, 4U);
         if (p == null)
           return false;
-        Module1.CopyVisualizerWndFactories(p, *(IAdhocVisualizerWndFactory***) i, (uint) *(int*) ((byte*) i + 4));
-        Module1.free(*(void**) i);
-        *(IAdhocVisualizerWndFactory***) i = p;
+        Module1.CopyVisualizerWndFactories(p, (IAdhocVisualizerWndFactory**) *(int*) i, (uint) *(int*) ((byte*) i + 4));
+        Module1.free((void*) *(int*) i);
+        *(int*) i = (int) p;
         *(int*) ((byte*) i + 8) = (int) s;
       }
     }

@@ -785,7 +785,7 @@ internal partial class Module1
 	{
 		// Offset 112 holds the hosted visualizer window pointer; it may be null if none was
 		// created.
-		return *(AdhocVisualizerWnd**)((byte*)frame + 112);
+		return (AdhocVisualizerWnd*)(*(int*)((byte*)frame + 112));
 	}
 
 	internal unsafe static void FrameDefaultHandler(AdhocFrameWnd* frame)

@@ -27,7 +27,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc {
         /// Asks the report engine for XML rather than a table.
         /// </summary>
         public virtual DataFormat GetDesiredFormat() {
-            return DataFormat.Xml;
+            return DataFormat.DATA_FORMAT_XML;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc {
         /// Asks the report engine for tabular data.
         /// </summary>
         public virtual DataFormat GetDesiredFormat() {
-            return DataFormat.Table;
+            return DataFormat.DATA_FORMAT_TABLE;
         }
     }
 }
