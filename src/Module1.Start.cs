@@ -81,11 +81,12 @@ internal partial class Module1
     _initatexit_m();
     initializedPerProcess = 1;
     perProcessState = Progress.State.Completed;
+    SetRootTarget((GCRootString*) support, "The C++ module failed to load during native initialization.\n");
     isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
     if (isDefaultDomain)
       LoadDefaultAppDomain(support);
     else
-      InitializeNative(support);
+      InitializeNative();
     SetRootTarget((GCRootString*) support, "The C++ module failed to load during appdomain initialization.\n");
     perAppDomainState = Progress.State.Started;
     _initatexit_app_domain();
@@ -93,28 +94,18 @@ internal partial class Module1
     RegisterUninitializer(support);
   }
 
-  internal static unsafe void DoDefaultDomainInitialization()
+  internal static void DoDefaultDomainInitialization()
   {
     nativeStartupLockDomain = true;
-    LanguageSupport support;
-    ConstructLanguageSupport(&support);
-    try
-    {
-      InitializeNative(&support);
-    }
-    finally
-    {
-      DestroyLanguageSupport(&support);
-    }
+    InitializeNative();
   }
 
   /// <summary>
   /// Constructs the module's native statics once: the PostDllMain holder, the raw DllMain attach and
   /// the factory registries, each released by the exit list.
   /// </summary>
-  internal static unsafe void InitializeNative(LanguageSupport* support)
+  internal static unsafe void InitializeNative()
   {
-    SetRootTarget((GCRootString*) support, "The C++ module failed to load during native initialization.\n");
     nativeState = Progress.State.Started;
     if (__native_startup_state == __enative_startup_state.__uninitialized)
     {
