@@ -35,8 +35,8 @@ internal struct _bstr_t
   }
 
   /// <summary>
-  /// The reference is released through ReleaseBstrData and the slot is zeroed, so destroying twice does no
-  /// harm.
+  /// The reference is released through ReleaseBstrData and the slot is zeroed, so destroying twice
+  /// does no harm.
   /// </summary>
   public static unsafe void Destruct(_bstr_t* i)
   {
@@ -56,8 +56,8 @@ namespace ATL
   {
     /// <summary>
     /// The type is set to VT_EMPTY first so that VariantCopy does not clear uninitialised memory.
-    /// On failure the variant becomes VT_ERROR holding the HRESULT, and ThrowOleExceptionFromHR is then called with
-    /// that HRESULT.
+    /// On failure the variant becomes VT_ERROR holding the HRESULT, and ThrowOleExceptionFromHR is
+    /// then called with that HRESULT.
     /// </summary>
     public static unsafe void CopyConstruct(CComVariant* i, CComVariant* p)
     {

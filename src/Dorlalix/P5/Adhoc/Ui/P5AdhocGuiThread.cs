@@ -8,7 +8,7 @@ namespace Dorlalix.P5.Adhoc.Ui
     /// <summary>
     /// The window is made on the calling thread, the GUI thread, which then runs every work item.
     /// </summary>
-    public unsafe P5AdhocGuiThread() => wnd = Module1.ConstructGuiThreadWnd((GuiThreadWnd*) Module1.@new(84U));
+    public unsafe P5AdhocGuiThread() => wnd = Module1.ConstructGuiThreadWnd((GuiThreadWnd*) Module1.@new((uint) sizeof(GuiThreadWnd)));
 
     /// <summary>
     /// Only the first call creates and registers the instance. Later calls return as soon as a
