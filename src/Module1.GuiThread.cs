@@ -22,15 +22,22 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// lParam is the worker: it is executed, then destroyed; 0 is accepted and does nothing.
+  /// lParam is the worker: it is executed, then destroyed, even when it throws; 0 is accepted and
+  /// does nothing.
   /// </summary>
   internal static unsafe int GuiThreadWndOnCommand(GuiThreadWnd* window, uint wParam, int lParam)
   {
     GuiThreadWorker* worker = (GuiThreadWorker*) lParam;
     if (worker != null)
     {
-      ((delegate*<GuiThreadWorker*, void>) VirtualSlot(worker, 0))(worker);
-      ((delegate*<GuiThreadWorker*, void>) VirtualSlot(worker, 1))(worker);
+      try
+      {
+        ((delegate*<GuiThreadWorker*, void>) VirtualSlot(worker, 0))(worker);
+      }
+      finally
+      {
+        ((delegate*<GuiThreadWorker*, void>) VirtualSlot(worker, 1))(worker);
+      }
     }
     return 1;
   }

@@ -48,6 +48,16 @@ public unsafe class GuiThreadTests
   }
 
   [Fact]
+  public void AThrowingWorkItemStillFreesItsHolder()
+  {
+    P5AdhocGuiThread gui = new P5AdhocGuiThread();
+    void* holder = @new(8U);
+    delete(holder);
+    Assert.Throws<System.InvalidOperationException>(() => gui.SyncExecute(() => throw new System.InvalidOperationException()));
+    Assert.True(holder == @new(8U));
+  }
+
+  [Fact]
   public void WorkersMadeByAvlRunAndANullWorkerIsAccepted()
   {
     P5AdhocGuiThread gui = new P5AdhocGuiThread();
