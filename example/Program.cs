@@ -44,7 +44,7 @@ internal static class Program
     AdhocFrameWnd* firstFrame = null;
     foreach (P5AdhocVisualItem child in panel.GetChildren())
     {
-      AdhocFrameWnd* frameWnd = (AdhocFrameWnd*) Module1.bcp(panelWnd, child);
+      AdhocFrameWnd* frameWnd = (AdhocFrameWnd*) Module1.FindStackPanelItemWnd(panelWnd, child);
       firstFrame = firstFrame == null ? frameWnd : firstFrame;
       Print("frame", child, (CWnd*) frameWnd, 4);
       Print("visualizer", Module1.GetVisualizerModel(Module1.GetVisualizerWindow(frameWnd)), (CWnd*) Module1.GetVisualizerWindow(frameWnd), 5);

@@ -56,7 +56,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int EraseItemBackground(AdhocVisualItemWnd* i, CDC* pDC) => 1;
 
-  internal static unsafe AFX_MSGMAP* GetItemMessageMap(AdhocVisualItemWnd* i) => Module1.bgd();
+  internal static unsafe AFX_MSGMAP* GetItemMessageMap(AdhocVisualItemWnd* i) => Module1.GetVisualItemMessageMap();
 
   /// <summary>
   /// The holder is laid out as data pointer at 0, count at 4, capacity at 8 and grow step at 12.
@@ -303,7 +303,7 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Registers bia to run at module exit through the managed atexit list.
+  /// Registers FreeFactoryRegistries to run at module exit through the managed atexit list.
   /// </summary>
-  internal static unsafe void RegisterExitHandler() => Module1._atexit_m((delegate*<void>) &Module1.bia);
+  internal static unsafe void RegisterExitHandler() => Module1._atexit_m((delegate*<void>) &Module1.FreeFactoryRegistries);
 }

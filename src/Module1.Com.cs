@@ -9,13 +9,13 @@ internal partial class Module1
   /// <summary>
   /// The copy takes the pointer over and leaves the source empty.
   /// </summary>
-  internal static unsafe void bmd(ATL.AutoPointer* destination, ATL.AutoPointer* source)
+  internal static unsafe void CopyAutoPointer(ATL.AutoPointer* destination, ATL.AutoPointer* source)
   {
     *(int*) destination = *(int*) source;
     *(int*) source = 0;
   }
 
-  internal static unsafe void blu(ATL.AutoPointer* pointer)
+  internal static unsafe void DeleteAutoPointer(ATL.AutoPointer* pointer)
   {
     if (*(int*) pointer != 0)
     {

@@ -42,7 +42,7 @@ internal partial class Module1
     return 1;
   }
 
-  internal static unsafe GuiThreadWorkItemHolder* avl(GuiThreadWorkItemHolder* holder, GuiThreadWorkItem workItem)
+  internal static unsafe GuiThreadWorkItemHolder* ConstructWorkItemHolder(GuiThreadWorkItemHolder* holder, GuiThreadWorkItem workItem)
   {
     if (workItemHolderTable == null)
       workItemHolderTable = NewFunctionTable((delegate*<GuiThreadWorkItemHolder*, void>) &ExecuteWorkItem, (delegate*<GuiThreadWorkItemHolder*, void>) &DestroyWorkItemHolder);

@@ -8,7 +8,7 @@ internal partial class Module1
   private static unsafe AFX_MSGMAP* frameMessageMap;
   private static unsafe AFX_MSGMAP* reportMessageMap;
 
-  internal static unsafe AFX_MSGMAP* bgd()
+  internal static unsafe AFX_MSGMAP* GetVisualItemMessageMap()
   {
     if (itemMessageMap == null)
       itemMessageMap = NewMessageMap(null, new AFX_MSGMAP_ENTRY(0x14U, 0U, AfxSig.EraseBackground, (delegate*<AdhocVisualItemWnd*, CDC*, int>) &EraseItemBackground));
@@ -18,7 +18,7 @@ internal partial class Module1
   internal static unsafe AFX_MSGMAP* GetFrameMessageMap()
   {
     if (frameMessageMap == null)
-      frameMessageMap = NewMessageMap(bgd(), new AFX_MSGMAP_ENTRY(0x111U, 0U, AfxSig.Command, (delegate*<AdhocFrameWnd*, uint, int, int>) &FrameOnCommand), new AFX_MSGMAP_ENTRY(0x200U, 0U, AfxSig.MouseMove, (delegate*<AdhocFrameWnd*, uint, CPoint, void>) &FrameOnMouseMove), new AFX_MSGMAP_ENTRY(0x2A3U, 0U, AfxSig.Void, (delegate*<AdhocFrameWnd*, void>) &FrameOnMouseLeave));
+      frameMessageMap = NewMessageMap(GetVisualItemMessageMap(), new AFX_MSGMAP_ENTRY(0x111U, 0U, AfxSig.Command, (delegate*<AdhocFrameWnd*, uint, int, int>) &FrameOnCommand), new AFX_MSGMAP_ENTRY(0x200U, 0U, AfxSig.MouseMove, (delegate*<AdhocFrameWnd*, uint, CPoint, void>) &FrameOnMouseMove), new AFX_MSGMAP_ENTRY(0x2A3U, 0U, AfxSig.Void, (delegate*<AdhocFrameWnd*, void>) &FrameOnMouseLeave));
     return frameMessageMap;
   }
 

@@ -53,7 +53,7 @@ internal partial class Module1
   /// <summary>
   /// Registered by RegisterExitHandler: frees the factory objects and both registries.
   /// </summary>
-  internal static unsafe void bia()
+  internal static unsafe void FreeFactoryRegistries()
   {
     ReleaseFactories((int*) viewFactories);
     FreeViewFactories((ATL.fn*) viewFactories);
@@ -267,7 +267,7 @@ internal partial class Module1
   {
     ConstructVisualizerWnd((AdhocVisualizerWnd*) window, new UiAdhocComboVisualizerView(window), model, controller, frame, &DestroyComboBoxVisualizerWnd);
     CreateWindowObject((CWnd*) ((byte*) window + 104), (CWnd*) window, null, null, 0U, "ComboBox");
-    apo(window);
+    ComboBoxSelectedIndexOnChange(window);
     return window;
   }
 
@@ -311,7 +311,7 @@ internal partial class Module1
   {
     ConstructVisualizerWnd((AdhocVisualizerWnd*) window, new UiAdhocSimpleTabControlVisualizerView(window), model, controller, frame, &DestroyVisualizerWnd);
     CreateWindowObject((CWnd*) ((byte*) window + 104), (CWnd*) window, null, null, 0U, "SysTabControl32");
-    bdc(window);
+    TabControlSelectedIndexOnChange(window);
     return window;
   }
 
@@ -351,7 +351,7 @@ internal partial class Module1
 
   /// <summary>
   /// The frame's simple button at 116 is created hidden, with its image list; its command id 1 is
-  /// the frame's refresh. The hosted visualizer window at 112 is made by atg.
+  /// the frame's refresh. The hosted visualizer window at 112 is made by FrameVisualizerOnChange.
   /// </summary>
   internal static unsafe AdhocFrameWnd* ConstructFrameWnd(AdhocFrameWnd* window, P5AdhocFrame model, AdhocController controller, AdhocContainerWnd* owner)
   {
@@ -360,7 +360,7 @@ internal partial class Module1
     CreateImageList((CImageList*) ((byte*) button + 24));
     CreateWindowObject((CWnd*) button, (CWnd*) window, null, null, 1U);
     HideButton(button);
-    atg(window);
+    FrameVisualizerOnChange(window);
     return window;
   }
 
@@ -375,7 +375,7 @@ internal partial class Module1
   /// The frame's visualizer changed: the hosted window goes and one for the current visualizer is
   /// made.
   /// </summary>
-  internal static unsafe void atg(AdhocFrameWnd* frame)
+  internal static unsafe void FrameVisualizerOnChange(AdhocFrameWnd* frame)
   {
     AdhocVisualizerWnd* hosted = GetVisualizerWindow(frame);
     if (hosted != null)
@@ -416,7 +416,7 @@ internal partial class Module1
   {
     ConstructItemWnd((AdhocVisualItemWnd*) window, new UiAdhocPageControlView(window), model, controller, owner, (CWnd*) owner, GetItemMessageMap((AdhocVisualItemWnd*) window), &DestroyItemWnd);
     BuildChildren((AdhocContainerWnd*) window, model.GetPages().Select(page => page.GetContent()), controller);
-    ayd(window);
+    PageControlSelectedIndexOnChange(window);
     return window;
   }
 
@@ -489,32 +489,32 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe AdhocVisualItemWnd* bcp(void* stackPanel, P5AdhocVisualItem model) => FindChildItemWnd(stackPanel, model);
+  internal static unsafe AdhocVisualItemWnd* FindStackPanelItemWnd(void* stackPanel, P5AdhocVisualItem model) => FindChildItemWnd(stackPanel, model);
 
-  internal static unsafe AdhocVisualItemWnd* auu(AdhocGridWnd* grid, P5AdhocVisualItem model) => FindChildItemWnd(grid, model);
+  internal static unsafe AdhocVisualItemWnd* FindGridItemWnd(AdhocGridWnd* grid, P5AdhocVisualItem model) => FindChildItemWnd(grid, model);
 
-  internal static unsafe AdhocViewWnd* bbc(void* report, P5AdhocView model) => (AdhocViewWnd*) FindChildItemWnd(report, model);
+  internal static unsafe AdhocViewWnd* FindViewWnd(void* report, P5AdhocView model) => (AdhocViewWnd*) FindChildItemWnd(report, model);
 
-  internal static unsafe AdhocVisualItemWnd* ayg(AdhocPageControlWnd* pageControl, P5AdhocPageControlPage page) => FindChildItemWnd(pageControl, page.GetContent());
+  internal static unsafe AdhocVisualItemWnd* FindPageContentWnd(AdhocPageControlWnd* pageControl, P5AdhocPageControlPage page) => FindChildItemWnd(pageControl, page.GetContent());
 
-  internal static unsafe void apo(AdhocComboBoxVisualizerWnd* window)
+  internal static unsafe void ComboBoxSelectedIndexOnChange(AdhocComboBoxVisualizerWnd* window)
   {
     AdhocComboBoxVisualizer model = (AdhocComboBoxVisualizer) GetVisualizerModel((AdhocVisualizerWnd*) window);
     SendMessageW((HWND__*) *(int*) ((byte*) window + 136), 0x14EU, (uint) model.GetSelectedIndex(), 0);
   }
 
-  internal static unsafe void bdc(AdhocTabControlVisualizerWnd* window)
+  internal static unsafe void TabControlSelectedIndexOnChange(AdhocTabControlVisualizerWnd* window)
   {
     SimpleTabsVisualizer model = (SimpleTabsVisualizer) GetVisualizerModel((AdhocVisualizerWnd*) window);
     SendMessageW((HWND__*) *(int*) ((byte*) window + 136), 0x130CU, (uint) model.GetSelectedIndex(), 0);
   }
 
-  internal static unsafe void ayd(AdhocPageControlWnd* window)
+  internal static unsafe void PageControlSelectedIndexOnChange(AdhocPageControlWnd* window)
   {
     P5AdhocPageControl model = (P5AdhocPageControl) GetItemModel((AdhocVisualItemWnd*) window);
     for (int k = 0; k < model.GetPages().GetCount(); k++)
     {
-      AdhocVisualItemWnd* content = ayg(window, model.GetPages()[k]);
+      AdhocVisualItemWnd* content = FindPageContentWnd(window, model.GetPages()[k]);
       if (content == null)
         continue;
       if (k == model.GetSelectedIndex())
@@ -539,7 +539,7 @@ internal partial class Module1
     int count = children.GetCount();
     for (int k = 0; k < count; k++)
     {
-      AdhocVisualItemWnd* child = bcp(panel, children[k]);
+      AdhocVisualItemWnd* child = FindStackPanelItemWnd(panel, children[k]);
       if (child == null)
         continue;
       CRect rect = area;

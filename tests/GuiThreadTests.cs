@@ -62,9 +62,9 @@ public unsafe class GuiThreadTests
   {
     P5AdhocGuiThread gui = new P5AdhocGuiThread();
     int runs = 0;
-    gui.SyncExecute((GuiThreadWorker*) avl(Native.New<GuiThreadWorkItemHolder>(), () => runs++));
+    gui.SyncExecute((GuiThreadWorker*) ConstructWorkItemHolder(Native.New<GuiThreadWorkItemHolder>(), () => runs++));
     Assert.Equal(1, runs);
-    gui.AsyncExecute((GuiThreadWorker*) avl(Native.New<GuiThreadWorkItemHolder>(), () => runs++));
+    gui.AsyncExecute((GuiThreadWorker*) ConstructWorkItemHolder(Native.New<GuiThreadWorkItemHolder>(), () => runs++));
     Assert.Equal(1, runs);
     RunMessageLoop();
     Assert.Equal(2, runs);

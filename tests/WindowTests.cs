@@ -98,7 +98,7 @@ public unsafe class WindowTests
 
     P5AdhocPageControl pages = PageControl(new P5AdhocFrame(null), new P5AdhocFrame(null));
     AdhocPageControlWnd* pagesWnd = ConstructPageControlWnd(Native.New<AdhocPageControlWnd>(), pages, controller, null);
-    AdhocVisualItemWnd* page0 = ayg(pagesWnd, pages.GetPages()[0]), page1 = ayg(pagesWnd, pages.GetPages()[1]);
+    AdhocVisualItemWnd* page0 = FindPageContentWnd(pagesWnd, pages.GetPages()[0]), page1 = FindPageContentWnd(pagesWnd, pages.GetPages()[1]);
     Assert.True(Native.Visible(page0) && !Native.Visible(page1));
     pages.SetSelectedIndex(1);
     ((IAdhocPageControlView) GetItemView((AdhocVisualItemWnd*) pagesWnd)).SelectedIndexOnChange();
@@ -129,7 +129,7 @@ public unsafe class WindowTests
     AdhocStackPanelWnd* window = ConstructStackPanelWnd(Native.New<AdhocStackPanelWnd>(), panel, controller, null);
     Resize((AdhocVisualItemWnd*) window, 200, 100);
     ArrangeChildren(window);
-    AdhocVisualItemWnd* second = bcp(window, panel.GetChildren()[1]);
+    AdhocVisualItemWnd* second = FindStackPanelItemWnd(window, panel.GetChildren()[1]);
     Assert.Equal(new tagRECT { left = left, top = top, right = left + width, bottom = top + height }, Native.Rect(second));
     Assert.True(GetItemContainer(second) == window);
     panel.GetChildren().Clear();

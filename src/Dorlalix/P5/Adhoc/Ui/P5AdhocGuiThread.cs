@@ -35,7 +35,7 @@ namespace Dorlalix.P5.Adhoc.Ui
       {
         if (workItemHolderPtr != null)
         {
-          lParam = Module1.avl(workItemHolderPtr, wotkItem);
+          lParam = Module1.ConstructWorkItemHolder(workItemHolderPtr, wotkItem);
           flag = true;
         }
         else
@@ -47,7 +47,7 @@ namespace Dorlalix.P5.Adhoc.Ui
       }
       finally
       {
-        // The holder is deleted only if avl threw before the flag was set.
+        // The holder is deleted only if ConstructWorkItemHolder threw before the flag was set.
         if (!flag)
           Module1.delete((void*) workItemHolderPtr);
       }
@@ -74,7 +74,7 @@ namespace Dorlalix.P5.Adhoc.Ui
       {
         if (workItemHolderPtr != null)
         {
-          lParam = Module1.avl(workItemHolderPtr, wotkItem);
+          lParam = Module1.ConstructWorkItemHolder(workItemHolderPtr, wotkItem);
           flag = true;
         }
         else

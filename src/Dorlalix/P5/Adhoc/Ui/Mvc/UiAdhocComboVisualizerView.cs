@@ -24,7 +24,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// <summary>
     /// Forwards the selection change to the native combo window.
     /// </summary>
-    public virtual unsafe void SelectedIndexOnChange() => Module1.apo(wnd);
+    public virtual unsafe void SelectedIndexOnChange() => Module1.ComboBoxSelectedIndexOnChange(wnd);
 
     public virtual void RefreshData(IData data)
     {

@@ -39,12 +39,12 @@ namespace ATL
     /// </summary>
     public static unsafe void CopyConstruct(AutoPointer* i, AutoPointer* p)
     {
-      Module1.bmd(i, p);
+      Module1.CopyAutoPointer(i, p);
     }
 
     public static unsafe void Destruct(AutoPointer* i)
     {
-      Module1.blu(i);
+      Module1.DeleteAutoPointer(i);
     }
   }
 }

@@ -21,7 +21,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
       return (P5AdhocVisualItem) s.Target;
     }
 
-    public unsafe void VisualizerOnChange() => Module1.atg(wnd);
+    public unsafe void VisualizerOnChange() => Module1.FrameVisualizerOnChange(wnd);
 
     /// <summary>
     /// Visual data changes need no work in a frame, so this is left empty.

@@ -71,12 +71,12 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     }
 
     /// <summary>
-    /// The native window for the item model is found through auu. Its view is read at offset 84
-    /// with no null check, so the item must belong to this grid.
+    /// The native window for the item model is found through FindGridItemWnd. Its view is read at
+    /// offset 84 with no null check, so the item must belong to this grid.
     /// </summary>
     public unsafe IAdhocVisualItemView GetItemView(P5AdhocVisualItem itemModel)
     {
-      AdhocVisualItemWnd* visualItemWnd = Module1.auu(wnd, itemModel);
+      AdhocVisualItemWnd* visualItemWnd = Module1.FindGridItemWnd(wnd, itemModel);
       IntPtr p = new IntPtr(*(int*) ((byte*) visualItemWnd + 84));
       GCHandle s = (GCHandle) p;
       return(IAdhocVisualItemView) s.Target;

@@ -25,9 +25,9 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc {
 
         public unsafe IAdhocViewView GetViewView(P5AdhocView viewModel) {
             IntPtr h;
-            // Module1.bbc resolves the child window for this view model; its handle sits at offset
-            // 84.
-            global::AdhocVisualItemWnd* adhocVisualItemPtr = (global::AdhocVisualItemWnd*)global::Module1.bbc((void*)wnd, viewModel);
+            // Module1.FindViewWnd resolves the child window for this view model; its handle sits at
+            // offset 84.
+            global::AdhocVisualItemWnd* adhocVisualItemPtr = (global::AdhocVisualItemWnd*)global::Module1.FindViewWnd((void*)wnd, viewModel);
             h = new IntPtr(*(int*)((int)adhocVisualItemPtr + 84));
             System.Runtime.InteropServices.GCHandle gcHandle = (System.Runtime.InteropServices.GCHandle)h;
             return (IAdhocViewView)gcHandle.Target;

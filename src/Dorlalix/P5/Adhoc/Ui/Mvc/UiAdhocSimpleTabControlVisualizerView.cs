@@ -23,7 +23,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// <summary>
     /// Forwards the tab selection change to the native tab window.
     /// </summary>
-    public virtual unsafe void SelectedIndexOnChange() => Module1.bdc(wnd);
+    public virtual unsafe void SelectedIndexOnChange() => Module1.TabControlSelectedIndexOnChange(wnd);
 
     public virtual void RefreshData(Dorlalix.P5.Adhoc.Kernel.Intf.IData data)
     {

@@ -31,9 +31,9 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc {
 
         public unsafe IAdhocVisualItemView GetItemView(P5AdhocVisualItem itemModel) {
             IntPtr h;
-            // Module1.bcp finds the child item window; the handle at offset 84 must target an
-            // IAdhocVisualItemView or the cast throws.
-            global::AdhocVisualItemWnd* itemWnd = global::Module1.bcp((void*)wnd, itemModel);
+            // Module1.FindStackPanelItemWnd finds the child item window; the handle at offset 84
+            // must target an IAdhocVisualItemView or the cast throws.
+            global::AdhocVisualItemWnd* itemWnd = global::Module1.FindStackPanelItemWnd((void*)wnd, itemModel);
             h = new IntPtr(*(int*)((int)itemWnd + 84));
             System.Runtime.InteropServices.GCHandle gcHandle = (System.Runtime.InteropServices.GCHandle)h;
             return (IAdhocVisualItemView)gcHandle.Target;

@@ -40,7 +40,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// <summary>
     /// Forwards the page selection change to the native page control window.
     /// </summary>
-    public unsafe void SelectedIndexOnChange() => Module1.ayd(wnd);
+    public unsafe void SelectedIndexOnChange() => Module1.PageControlSelectedIndexOnChange(wnd);
 
     /// <summary>
     /// Page add and remove notices need no work in this view.
@@ -54,12 +54,12 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     }
 
     /// <summary>
-    /// Returns null when ayg finds no window for the page. Otherwise the view comes from the page
-    /// window's handle at offset 84.
+    /// Returns null when FindPageContentWnd finds no window for the page. Otherwise the view comes
+    /// from the page window's handle at offset 84.
     /// </summary>
     public unsafe IAdhocVisualItemView GetPageContent(P5AdhocPageControlPage page)
     {
-      AdhocVisualItemWnd* adhocVisualItemWnd = Module1.ayg(wnd, page);
+      AdhocVisualItemWnd* adhocVisualItemWnd = Module1.FindPageContentWnd(wnd, page);
       if (adhocVisualItemWnd != null)
       {
         IntPtr p = new IntPtr(*(int*) ((byte*) adhocVisualItemWnd + 84));
