@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
   /// <summary>
   /// The module's start-up context: a string root holding the message of the stage under way.

@@ -66,7 +66,7 @@ internal partial class Module1
     uint p = (uint) *(int*) ((byte*) i + 4);
     // The array grows only when the count has reached capacity. If that fails, the call passes
     // E_OUTOFMEMORY to ThrowOleExceptionFromHR before anything is written.
-    if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowViewFactories((ATL.fn*) i, p + 1U))
+    if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowViewFactories((ATL.ViewFactoryArray*) i, p + 1U))
       Module1.ThrowOleExceptionFromHR(-2147024882);
     IAdhocViewFactory** s = (IAdhocViewFactory**) (p * 4U + (uint) *(int*) i);
     // The count still goes up when the slot pointer is null, so the count and the stored entries
@@ -77,7 +77,7 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void FreeHandle(ct* i)
+  internal static unsafe void FreeHandle(GCRootItemView* i)
   {
     // The handle word is zeroed after Free, so a second call sees zero rather than the freed
     // handle.
@@ -88,7 +88,7 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void FreeHandle(fm* i)
+  internal static unsafe void FreeHandle(GCRootItemObject* i)
   {
     IntPtr p = new IntPtr(*(int*) i);
     GCHandle s = (GCHandle) p;
@@ -99,7 +99,7 @@ internal partial class Module1
   /// <summary>
   /// The array is freed but the pointer, count and capacity fields are left unchanged.
   /// </summary>
-  internal static unsafe void FreeViewFactories(ATL.fn* i)
+  internal static unsafe void FreeViewFactories(ATL.ViewFactoryArray* i)
   {
     uint p = (uint) *(int*) i;
     if (p == 0U)
@@ -108,7 +108,7 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool GrowViewFactories(ATL.fn* i, uint nNewSize)
+  internal static unsafe bool GrowViewFactories(ATL.ViewFactoryArray* i, uint nNewSize)
   {
     // A request at or below the current capacity does nothing and returns true.
     uint hr = (uint) *(int*) ((byte*) i + 8);
@@ -212,7 +212,7 @@ internal partial class Module1
   internal static unsafe void AddVisualizerWndFactory(AdhocVisualizerWndFactoryHolder* i, IAdhocVisualizerWndFactory* factory)
   {
     uint p = (uint) *(int*) ((byte*) i + 4);
-    if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowVisualizerWndFactories((ATL.fr*) i, p + 1U))
+    if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowVisualizerWndFactories((ATL.VisualizerWndFactoryArray*) i, p + 1U))
       Module1.ThrowOleExceptionFromHR(-2147024882);
     IAdhocVisualizerWndFactory** s = (IAdhocVisualizerWndFactory**) (p * 4U + (uint) *(int*) i);
     if (s != null)
@@ -221,7 +221,7 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void FreeHandle(ab* i)
+  internal static unsafe void FreeHandle(GCRootVisualizerView* i)
   {
     IntPtr p = new IntPtr(*(int*) i);
     GCHandle s = (GCHandle) p;
@@ -230,7 +230,7 @@ internal partial class Module1
   }
 
   [DebuggerStepThrough]
-  internal static unsafe void FreeHandle(fq* i)
+  internal static unsafe void FreeHandle(GCRootVisualizerObject* i)
   {
     IntPtr p = new IntPtr(*(int*) i);
     GCHandle s = (GCHandle) p;
@@ -238,7 +238,7 @@ internal partial class Module1
     *(int*) i = 0;
   }
 
-  internal static unsafe void FreeVisualizerWndFactories(ATL.fr* i)
+  internal static unsafe void FreeVisualizerWndFactories(ATL.VisualizerWndFactoryArray* i)
   {
     uint p = (uint) *(int*) i;
     if (p == 0U)
@@ -247,7 +247,7 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool GrowVisualizerWndFactories(ATL.fr* i, uint nNewSize)
+  internal static unsafe bool GrowVisualizerWndFactories(ATL.VisualizerWndFactoryArray* i, uint nNewSize)
   {
     uint hr = (uint) *(int*) ((byte*) i + 8);
     if (nNewSize > hr)

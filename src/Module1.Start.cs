@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
-using b;
+using CrtImplementationDetails;
 
 internal enum __enative_startup_state
 {

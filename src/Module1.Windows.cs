@@ -56,9 +56,9 @@ internal partial class Module1
   internal static unsafe void FreeFactoryRegistries()
   {
     ReleaseFactories((int*) viewFactories);
-    FreeViewFactories((ATL.fn*) viewFactories);
+    FreeViewFactories((ATL.ViewFactoryArray*) viewFactories);
     ReleaseFactories((int*) visualizerWndFactories);
-    FreeVisualizerWndFactories((ATL.fr*) visualizerWndFactories);
+    FreeVisualizerWndFactories((ATL.VisualizerWndFactoryArray*) visualizerWndFactories);
     free(viewFactories);
     free(visualizerWndFactories);
     viewFactories = null;
@@ -233,10 +233,10 @@ internal partial class Module1
   /// </summary>
   private static unsafe void DestroyItemWnd(CWnd* window)
   {
-    FreeHandle((ct*) ((byte*) window + 84));
+    FreeHandle((GCRootItemView*) ((byte*) window + 84));
     if (*(int*) ((byte*) window + 88) != 0)
-      FreeHandle((fm*) ((byte*) window + 88));
-    FreeHandle((fm*) ((byte*) window + 92));
+      FreeHandle((GCRootItemObject*) ((byte*) window + 88));
+    FreeHandle((GCRootItemObject*) ((byte*) window + 92));
     delete(window);
   }
 
@@ -256,10 +256,10 @@ internal partial class Module1
 
   private static unsafe void DestroyVisualizerWnd(CWnd* window)
   {
-    FreeHandle((ab*) ((byte*) window + 88));
+    FreeHandle((GCRootVisualizerView*) ((byte*) window + 88));
     if (*(int*) ((byte*) window + 92) != 0)
-      FreeHandle((fq*) ((byte*) window + 92));
-    FreeHandle((ab*) ((byte*) window + 96));
+      FreeHandle((GCRootVisualizerObject*) ((byte*) window + 92));
+    FreeHandle((GCRootVisualizerObject*) ((byte*) window + 96));
     delete(window);
   }
 
@@ -398,7 +398,7 @@ internal partial class Module1
 
   private static unsafe void DestroyStackPanelWnd(CWnd* window)
   {
-    FreeHandle((fm*) ((byte*) window + 108));
+    FreeHandle((GCRootItemObject*) ((byte*) window + 108));
     DestroyItemWnd(window);
   }
 
@@ -460,8 +460,8 @@ internal partial class Module1
 
   private static unsafe void DestroyReportWnd(CWnd* window)
   {
-    FreeHandle((fm*) ((byte*) window + 9556));
-    FreeHandle((fm*) ((byte*) window + 9560));
+    FreeHandle((GCRootItemObject*) ((byte*) window + 9556));
+    FreeHandle((GCRootItemView*) ((byte*) window + 9560));
     delete(window);
   }
 

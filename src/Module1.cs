@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Threading;
-using b;
+using CrtImplementationDetails;
 using Dorlalix.P5.Adhoc.Kernel.Impl.Visual;
 using Dorlalix.P5.Adhoc.Kernel.Intf;
 using Dorlalix.P5.Adhoc.Ui.Mvc;

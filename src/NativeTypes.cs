@@ -233,22 +233,22 @@ internal struct GCRootAppObject
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ct
+internal struct GCRootItemView
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fm
+internal struct GCRootItemObject
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ab
+internal struct GCRootVisualizerView
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fq
+internal struct GCRootVisualizerObject
 {
 }
 
@@ -301,12 +301,12 @@ internal struct TemporaryDirectory
 namespace ATL
 {
   [StructLayout(LayoutKind.Sequential, Size = 16)]
-  internal struct fn
+  internal struct ViewFactoryArray
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 16)]
-  internal struct fr
+  internal struct VisualizerWndFactoryArray
   {
   }
 }

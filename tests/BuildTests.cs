@@ -103,7 +103,7 @@ public unsafe class BuildTests
     lone[3] = 1301;
     AddViewFactory((AdhocViewFactoryHolder*) lone, (IAdhocViewFactory*) 1);
     void* array = (void*) lone[0];
-    FreeViewFactories((ATL.fn*) lone);
+    FreeViewFactories((ATL.ViewFactoryArray*) lone);
     Assert.True(array == calloc(1301U, 4U));
   }
 

@@ -141,7 +141,7 @@ public unsafe class ComTests
     Assert.Equal(0, *(int*) ((byte*) frame + 116 + 28));
 
     int* slot = (int*) @new(4U);
-    foreach (Action<IntPtr> free in new Action<IntPtr>[] { p => FreeHandle((ct*) p), p => FreeRoot((GCRootString*) p), p => FreeAppObjectRoot((GCRootAppObject*) p) })
+    foreach (Action<IntPtr> free in new Action<IntPtr>[] { p => FreeHandle((GCRootItemView*) p), p => FreeRoot((GCRootString*) p), p => FreeAppObjectRoot((GCRootAppObject*) p) })
     {
       SetHandle(slot, this);
       free((IntPtr) slot);
