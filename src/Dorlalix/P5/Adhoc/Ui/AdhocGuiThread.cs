@@ -9,9 +9,9 @@ namespace Dorlalix.P5.Adhoc.Ui
   /// </summary>
   public interface IAdhocGuiThread
   {
-    void SyncExecute(GuiThreadWorkItem wotkItem);
+    void SyncExecute(GuiThreadWorkItem workItem);
 
-    void AsyncExecute(GuiThreadWorkItem wotkItem);
+    void AsyncExecute(GuiThreadWorkItem workItem);
   }
 
   /// <summary>

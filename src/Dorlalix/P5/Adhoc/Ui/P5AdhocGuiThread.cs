@@ -26,29 +26,29 @@ namespace Dorlalix.P5.Adhoc.Ui
     /// The managed work item is wrapped in an 8-byte native holder so its address can travel in the
     /// message's lParam.
     /// </summary>
-    public virtual unsafe void SyncExecute(GuiThreadWorkItem wotkItem)
+    public virtual unsafe void SyncExecute(GuiThreadWorkItem workItem)
     {
       GuiThreadWorkItemHolder* workItemHolderPtr = (GuiThreadWorkItemHolder*) Module1.@new(8U);
-      bool flag = false;
+      bool constructed = false;
       GuiThreadWorkItemHolder* lParam;
       try
       {
         if (workItemHolderPtr != null)
         {
-          lParam = Module1.ConstructWorkItemHolder(workItemHolderPtr, wotkItem);
-          flag = true;
+          lParam = Module1.ConstructWorkItemHolder(workItemHolderPtr, workItem);
+          constructed = true;
         }
         else
         {
           // If allocation failed, a null lParam is still sent, so the handler must accept zero.
           lParam = (GuiThreadWorkItemHolder*) 0;
-          flag = true;
+          constructed = true;
         }
       }
       finally
       {
-        // The holder is deleted only if ConstructWorkItemHolder threw before the flag was set.
-        if (!flag)
+        // The holder is deleted only if ConstructWorkItemHolder threw before constructed was set.
+        if (!constructed)
           Module1.delete((void*) workItemHolderPtr);
       }
       // SendMessage blocks until the interface thread has run the item. Message 273 is WM_COMMAND
@@ -56,36 +56,36 @@ namespace Dorlalix.P5.Adhoc.Ui
       Module1.SendMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) lParam);
     }
 
-    public unsafe void SyncExecute(GuiThreadWorker* wotkItem)
+    public unsafe void SyncExecute(GuiThreadWorker* workItem)
     {
-      Module1.SendMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) wotkItem);
+      Module1.SendMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) workItem);
     }
 
     /// <summary>
     /// PostMessage returns at once, so the receiving window takes ownership of the holder after
     /// posting.
     /// </summary>
-    public virtual unsafe void AsyncExecute(GuiThreadWorkItem wotkItem)
+    public virtual unsafe void AsyncExecute(GuiThreadWorkItem workItem)
     {
       GuiThreadWorkItemHolder* workItemHolderPtr = (GuiThreadWorkItemHolder*) Module1.@new(8U);
-      bool flag = false;
+      bool constructed = false;
       GuiThreadWorkItemHolder* lParam;
       try
       {
         if (workItemHolderPtr != null)
         {
-          lParam = Module1.ConstructWorkItemHolder(workItemHolderPtr, wotkItem);
-          flag = true;
+          lParam = Module1.ConstructWorkItemHolder(workItemHolderPtr, workItem);
+          constructed = true;
         }
         else
         {
           lParam = (GuiThreadWorkItemHolder*) 0;
-          flag = true;
+          constructed = true;
         }
       }
       finally
       {
-        if (!flag)
+        if (!constructed)
           Module1.delete((void*) workItemHolderPtr);
       }
       Module1.PostMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) lParam);
@@ -95,9 +95,9 @@ namespace Dorlalix.P5.Adhoc.Ui
     /// The native worker pointer is passed as is. The caller must keep it alive until the posted
     /// message is handled.
     /// </summary>
-    public unsafe void AsyncExecute(GuiThreadWorker* wotkItem)
+    public unsafe void AsyncExecute(GuiThreadWorker* workItem)
     {
-      Module1.PostMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) wotkItem);
+      Module1.PostMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) workItem);
     }
   }
 }
