@@ -61,19 +61,19 @@ internal partial class Module1
   /// <summary>
   /// The holder is laid out as data pointer at 0, count at 4, capacity at 8 and grow step at 12.
   /// </summary>
-  internal static unsafe void AddViewFactory(AdhocViewFactoryHolder* i, IAdhocViewFactory* factory)
+  internal static unsafe void AddViewFactory(AdhocViewFactoryHolder* self, IAdhocViewFactory* factory)
   {
-    uint p = (uint) *(int*) ((byte*) i + 4);
+    uint count = (uint) *(int*) ((byte*) self + 4);
     // The array grows only when the count has reached capacity. If that fails, the call passes
     // E_OUTOFMEMORY to ThrowOleExceptionFromHR before anything is written.
-    if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowViewFactories((ATL.ViewFactoryArray*) i, p + 1U))
+    if (count >= (uint) *(int*) ((byte*) self + 8) && !Module1.GrowViewFactories((ATL.ViewFactoryArray*) self, count + 1U))
       Module1.ThrowOleExceptionFromHR(-2147024882);
-    IAdhocViewFactory** s = (IAdhocViewFactory**) (p * 4U + (uint) *(int*) i);
+    IAdhocViewFactory** slot = (IAdhocViewFactory**) (count * 4U + (uint) *(int*) self);
     // The count still goes up when the slot pointer is null, so the count and the stored entries
     // can differ.
-    if (s != null)
-      *(int*) s = (int) factory;
-    *(int*) ((byte*) i + 4) = *(int*) ((byte*) i + 4) + 1;
+    if (slot != null)
+      *(int*) slot = (int) factory;
+    *(int*) ((byte*) self + 4) = *(int*) ((byte*) self + 4) + 1;
   }
 
   [DebuggerStepThrough]
@@ -99,55 +99,54 @@ internal partial class Module1
   /// <summary>
   /// The array is freed but the pointer, count and capacity fields are left unchanged.
   /// </summary>
-  internal static unsafe void FreeViewFactories(ATL.ViewFactoryArray* i)
+  internal static unsafe void FreeViewFactories(ATL.ViewFactoryArray* self)
   {
-    uint p = (uint) *(int*) i;
-    if (p == 0U)
+    uint data = (uint) *(int*) self;
+    if (data == 0U)
       return;
-    Module1.free((void*) p);
+    Module1.free((void*) data);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool GrowViewFactories(ATL.ViewFactoryArray* i, uint nNewSize)
+  internal static unsafe bool GrowViewFactories(ATL.ViewFactoryArray* self, uint nNewSize)
   {
     // A request at or below the current capacity does nothing and returns true.
-    uint hr = (uint) *(int*) ((byte*) i + 8);
-    if (nNewSize > hr)
+    uint capacity = (uint) *(int*) ((byte*) self + 8);
+    if (nNewSize > capacity)
     {
-      if (*(void**) i == null)
+      if (*(void**) self == null)
       {
         // On the first allocation the size is the larger of the requested size and the grow step.
-        uint dw = (uint) *(int*) ((byte*) i + 12);
-        uint by = dw <= nNewSize ? nNewSize : dw;
-        void* @do = Module1.calloc(by, 4U);
-        *(void**) i = @do;
-        if (@do == null)
+        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        uint size = growStep <= nNewSize ? nNewSize : growStep;
+        void* data = Module1.calloc(size, 4U);
+        *(void**) self = data;
+        if (data == null)
           return false;
-        *(int*) ((byte*) i + 8) = (int) by;
+        *(int*) ((byte*) self + 8) = (int) size;
       }
       else
       {
-        uint @as = (uint) *(int*) ((byte*) i + 12);
+        uint growStep = (uint) *(int*) ((byte*) self + 12);
         // With no grow step set, the step is count/8 clamped to 4..1024. For example a count of
         // 100 gives 12, and a capacity of 100 then grows to at least 112.
-        if (@as == 0U)
+        if (growStep == 0U)
         {
-          uint t = (uint) *(int*) ((byte*) i + 4) >> 3;
-          uint cy = t >= 4U ? (t <= 1024U ? t : 1024U) : 4U;
-          @as = cy;
+          uint eighth = (uint) *(int*) ((byte*) self + 4) >> 3;
+          growStep = eighth >= 4U ? (eighth <= 1024U ? eighth : 1024U) : 4U;
         }
-        uint cx = @as + hr;
+        uint grown = growStep + capacity;
         // The new capacity is never below the requested size.
-        uint s = nNewSize >= cx ? nNewSize : cx;
-        IAdhocViewFactory** p = (IAdhocViewFactory**) Module1.calloc(s, 4U);
+        uint newCapacity = nNewSize >= grown ? nNewSize : grown;
+        IAdhocViewFactory** newData = (IAdhocViewFactory**) Module1.calloc(newCapacity, 4U);
         // On failure the old array and capacity stay untouched, so the caller can still use them.
-        if (p == null)
+        if (newData == null)
           return false;
         // Only the first count entries are copied. calloc leaves the rest zero.
-        Module1.CopyViewFactories(p, (IAdhocViewFactory**) *(int*) i, (uint) *(int*) ((byte*) i + 4));
-        Module1.free((void*) *(int*) i);
-        *(int*) i = (int) p;
-        *(int*) ((byte*) i + 8) = (int) s;
+        Module1.CopyViewFactories(newData, (IAdhocViewFactory**) *(int*) self, (uint) *(int*) ((byte*) self + 4));
+        Module1.free((void*) *(int*) self);
+        *(int*) self = (int) newData;
+        *(int*) ((byte*) self + 8) = (int) newCapacity;
       }
     }
     return true;
@@ -209,15 +208,15 @@ internal partial class Module1
   /// This follows the same growth and count rules as AddViewFactory, using the visualizer factory
   /// holder.
   /// </summary>
-  internal static unsafe void AddVisualizerWndFactory(AdhocVisualizerWndFactoryHolder* i, IAdhocVisualizerWndFactory* factory)
+  internal static unsafe void AddVisualizerWndFactory(AdhocVisualizerWndFactoryHolder* self, IAdhocVisualizerWndFactory* factory)
   {
-    uint p = (uint) *(int*) ((byte*) i + 4);
-    if (p >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowVisualizerWndFactories((ATL.VisualizerWndFactoryArray*) i, p + 1U))
+    uint count = (uint) *(int*) ((byte*) self + 4);
+    if (count >= (uint) *(int*) ((byte*) self + 8) && !Module1.GrowVisualizerWndFactories((ATL.VisualizerWndFactoryArray*) self, count + 1U))
       Module1.ThrowOleExceptionFromHR(-2147024882);
-    IAdhocVisualizerWndFactory** s = (IAdhocVisualizerWndFactory**) (p * 4U + (uint) *(int*) i);
-    if (s != null)
-      *(int*) s = (int) factory;
-    *(int*) ((byte*) i + 4) = *(int*) ((byte*) i + 4) + 1;
+    IAdhocVisualizerWndFactory** slot = (IAdhocVisualizerWndFactory**) (count * 4U + (uint) *(int*) self);
+    if (slot != null)
+      *(int*) slot = (int) factory;
+    *(int*) ((byte*) self + 4) = *(int*) ((byte*) self + 4) + 1;
   }
 
   [DebuggerStepThrough]
@@ -238,48 +237,47 @@ internal partial class Module1
     *(int*) i = 0;
   }
 
-  internal static unsafe void FreeVisualizerWndFactories(ATL.VisualizerWndFactoryArray* i)
+  internal static unsafe void FreeVisualizerWndFactories(ATL.VisualizerWndFactoryArray* self)
   {
-    uint p = (uint) *(int*) i;
-    if (p == 0U)
+    uint data = (uint) *(int*) self;
+    if (data == 0U)
       return;
-    Module1.free((void*) p);
+    Module1.free((void*) data);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool GrowVisualizerWndFactories(ATL.VisualizerWndFactoryArray* i, uint nNewSize)
+  internal static unsafe bool GrowVisualizerWndFactories(ATL.VisualizerWndFactoryArray* self, uint nNewSize)
   {
-    uint hr = (uint) *(int*) ((byte*) i + 8);
-    if (nNewSize > hr)
+    uint capacity = (uint) *(int*) ((byte*) self + 8);
+    if (nNewSize > capacity)
     {
-      if (*(void**) i == null)
+      if (*(void**) self == null)
       {
-        uint dw = (uint) *(int*) ((byte*) i + 12);
-        uint by = dw <= nNewSize ? nNewSize : dw;
-        void* @do = Module1.calloc(by, 4U);
-        *(void**) i = @do;
-        if (@do == null)
+        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        uint size = growStep <= nNewSize ? nNewSize : growStep;
+        void* data = Module1.calloc(size, 4U);
+        *(void**) self = data;
+        if (data == null)
           return false;
-        *(int*) ((byte*) i + 8) = (int) by;
+        *(int*) ((byte*) self + 8) = (int) size;
       }
       else
       {
-        uint @as = (uint) *(int*) ((byte*) i + 12);
-        if (@as == 0U)
+        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        if (growStep == 0U)
         {
-          uint t = (uint) *(int*) ((byte*) i + 4) >> 3;
-          uint cy = t >= 4U ? (t <= 1024U ? t : 1024U) : 4U;
-          @as = cy;
+          uint eighth = (uint) *(int*) ((byte*) self + 4) >> 3;
+          growStep = eighth >= 4U ? (eighth <= 1024U ? eighth : 1024U) : 4U;
         }
-        uint cx = @as + hr;
-        uint s = nNewSize >= cx ? nNewSize : cx;
-        IAdhocVisualizerWndFactory** p = (IAdhocVisualizerWndFactory**) Module1.calloc(s, 4U);
-        if (p == null)
+        uint grown = growStep + capacity;
+        uint newCapacity = nNewSize >= grown ? nNewSize : grown;
+        IAdhocVisualizerWndFactory** newData = (IAdhocVisualizerWndFactory**) Module1.calloc(newCapacity, 4U);
+        if (newData == null)
           return false;
-        Module1.CopyVisualizerWndFactories(p, (IAdhocVisualizerWndFactory**) *(int*) i, (uint) *(int*) ((byte*) i + 4));
-        Module1.free((void*) *(int*) i);
-        *(int*) i = (int) p;
-        *(int*) ((byte*) i + 8) = (int) s;
+        Module1.CopyVisualizerWndFactories(newData, (IAdhocVisualizerWndFactory**) *(int*) self, (uint) *(int*) ((byte*) self + 4));
+        Module1.free((void*) *(int*) self);
+        *(int*) self = (int) newData;
+        *(int*) ((byte*) self + 8) = (int) newCapacity;
       }
     }
     return true;
