@@ -39,17 +39,17 @@ internal partial class Module1
 
   internal static unsafe CWnd* GetItemOwner(AdhocVisualItemWnd* i) => (CWnd*) *(int*) ((byte*) i + 100);
 
-  internal static unsafe CRect* GetItemClientRect(AdhocVisualItemWnd* i, CRect* p)
+  internal static unsafe CRect* GetItemClientRect(AdhocVisualItemWnd* i, CRect* rect)
   {
-    Module1.GetClientRect((HWND__*) *(int*) ((byte*) i + 32), (tagRECT*) p);
-    return (CRect*) p;
+    Module1.GetClientRect((HWND__*) *(int*) ((byte*) i + 32), (tagRECT*) rect);
+    return rect;
   }
 
   /// <summary>
   /// A COLORREF packs red in the low byte, then green, then blue. For example R=0x11, G=0x22,
   /// B=0x33 gives 0x00332211.
   /// </summary>
-  internal static uint ToColorRef(AdhocColor color) => (uint) (((uint) color.GetB() << 8 | color.GetG()) << 8 | color.GetR());
+  internal static uint ToColorRef(AdhocColor color) => ((uint) color.GetB() << 8 | color.GetG()) << 8 | color.GetR();
 
   /// <summary>
   /// Returning nonzero tells MFC the background is already erased, so nothing is painted here.
@@ -61,19 +61,19 @@ internal partial class Module1
   /// <summary>
   /// The holder is laid out as data pointer at 0, count at 4, capacity at 8 and grow step at 12.
   /// </summary>
-  internal static unsafe void AddViewFactory(AdhocViewFactoryHolder* self, IAdhocViewFactory* factory)
+  internal static unsafe void AddViewFactory(AdhocViewFactoryHolder* i, IAdhocViewFactory* factory)
   {
-    uint count = (uint) *(int*) ((byte*) self + 4);
+    uint count = (uint) *(int*) ((byte*) i + 4);
     // The array grows only when the count has reached capacity. If that fails, the call passes
     // E_OUTOFMEMORY to ThrowOleExceptionFromHR before anything is written.
-    if (count >= (uint) *(int*) ((byte*) self + 8) && !Module1.GrowViewFactories((ATL.ViewFactoryArray*) self, count + 1U))
+    if (count >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowViewFactories((ATL.ViewFactoryArray*) i, count + 1U))
       Module1.ThrowOleExceptionFromHR(-2147024882);
-    IAdhocViewFactory** slot = (IAdhocViewFactory**) (count * 4U + (uint) *(int*) self);
+    IAdhocViewFactory** slot = (IAdhocViewFactory**) (count * 4U + (uint) *(int*) i);
     // The count still goes up when the slot pointer is null, so the count and the stored entries
     // can differ.
     if (slot != null)
       *(int*) slot = (int) factory;
-    *(int*) ((byte*) self + 4) = *(int*) ((byte*) self + 4) + 1;
+    *(int*) ((byte*) i + 4) = *(int*) ((byte*) i + 4) + 1;
   }
 
   [DebuggerStepThrough]
@@ -99,40 +99,40 @@ internal partial class Module1
   /// <summary>
   /// The array is freed but the pointer, count and capacity fields are left unchanged.
   /// </summary>
-  internal static unsafe void FreeViewFactories(ATL.ViewFactoryArray* self)
+  internal static unsafe void FreeViewFactories(ATL.ViewFactoryArray* i)
   {
-    uint data = (uint) *(int*) self;
+    uint data = (uint) *(int*) i;
     if (data == 0U)
       return;
     Module1.free((void*) data);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool GrowViewFactories(ATL.ViewFactoryArray* self, uint nNewSize)
+  internal static unsafe bool GrowViewFactories(ATL.ViewFactoryArray* i, uint nNewSize)
   {
     // A request at or below the current capacity does nothing and returns true.
-    uint capacity = (uint) *(int*) ((byte*) self + 8);
+    uint capacity = (uint) *(int*) ((byte*) i + 8);
     if (nNewSize > capacity)
     {
-      if (*(void**) self == null)
+      if (*(void**) i == null)
       {
         // On the first allocation the size is the larger of the requested size and the grow step.
-        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        uint growStep = (uint) *(int*) ((byte*) i + 12);
         uint size = growStep <= nNewSize ? nNewSize : growStep;
         void* data = Module1.calloc(size, 4U);
-        *(void**) self = data;
+        *(void**) i = data;
         if (data == null)
           return false;
-        *(int*) ((byte*) self + 8) = (int) size;
+        *(int*) ((byte*) i + 8) = (int) size;
       }
       else
       {
-        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        uint growStep = (uint) *(int*) ((byte*) i + 12);
         // With no grow step set, the step is count/8 clamped to 4..1024. For example a count of
         // 100 gives 12, and a capacity of 100 then grows to at least 112.
         if (growStep == 0U)
         {
-          uint eighth = (uint) *(int*) ((byte*) self + 4) >> 3;
+          uint eighth = (uint) *(int*) ((byte*) i + 4) >> 3;
           growStep = eighth >= 4U ? (eighth <= 1024U ? eighth : 1024U) : 4U;
         }
         uint grown = growStep + capacity;
@@ -143,10 +143,10 @@ internal partial class Module1
         if (newData == null)
           return false;
         // Only the first count entries are copied. calloc leaves the rest zero.
-        Module1.CopyViewFactories(newData, (IAdhocViewFactory**) *(int*) self, (uint) *(int*) ((byte*) self + 4));
-        Module1.free((void*) *(int*) self);
-        *(int*) self = (int) newData;
-        *(int*) ((byte*) self + 8) = (int) newCapacity;
+        Module1.CopyViewFactories(newData, (IAdhocViewFactory**) *(int*) i, (uint) *(int*) ((byte*) i + 4));
+        Module1.free((void*) *(int*) i);
+        *(int*) i = (int) newData;
+        *(int*) ((byte*) i + 8) = (int) newCapacity;
       }
     }
     return true;
@@ -171,10 +171,10 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe CRect* GetVisualizerClientRect(AdhocVisualizerWnd* i, CRect* p)
+  internal static unsafe CRect* GetVisualizerClientRect(AdhocVisualizerWnd* i, CRect* rect)
   {
-    Module1.GetClientRect((HWND__*) *(int*) ((byte*) i + 32), (tagRECT*) p);
-    return (CRect*) p;
+    Module1.GetClientRect((HWND__*) *(int*) ((byte*) i + 32), (tagRECT*) rect);
+    return rect;
   }
 
   /// <summary>
@@ -208,15 +208,15 @@ internal partial class Module1
   /// This follows the same growth and count rules as AddViewFactory, using the visualizer factory
   /// holder.
   /// </summary>
-  internal static unsafe void AddVisualizerWndFactory(AdhocVisualizerWndFactoryHolder* self, IAdhocVisualizerWndFactory* factory)
+  internal static unsafe void AddVisualizerWndFactory(AdhocVisualizerWndFactoryHolder* i, IAdhocVisualizerWndFactory* factory)
   {
-    uint count = (uint) *(int*) ((byte*) self + 4);
-    if (count >= (uint) *(int*) ((byte*) self + 8) && !Module1.GrowVisualizerWndFactories((ATL.VisualizerWndFactoryArray*) self, count + 1U))
+    uint count = (uint) *(int*) ((byte*) i + 4);
+    if (count >= (uint) *(int*) ((byte*) i + 8) && !Module1.GrowVisualizerWndFactories((ATL.VisualizerWndFactoryArray*) i, count + 1U))
       Module1.ThrowOleExceptionFromHR(-2147024882);
-    IAdhocVisualizerWndFactory** slot = (IAdhocVisualizerWndFactory**) (count * 4U + (uint) *(int*) self);
+    IAdhocVisualizerWndFactory** slot = (IAdhocVisualizerWndFactory**) (count * 4U + (uint) *(int*) i);
     if (slot != null)
       *(int*) slot = (int) factory;
-    *(int*) ((byte*) self + 4) = *(int*) ((byte*) self + 4) + 1;
+    *(int*) ((byte*) i + 4) = *(int*) ((byte*) i + 4) + 1;
   }
 
   [DebuggerStepThrough]
@@ -237,36 +237,36 @@ internal partial class Module1
     *(int*) i = 0;
   }
 
-  internal static unsafe void FreeVisualizerWndFactories(ATL.VisualizerWndFactoryArray* self)
+  internal static unsafe void FreeVisualizerWndFactories(ATL.VisualizerWndFactoryArray* i)
   {
-    uint data = (uint) *(int*) self;
+    uint data = (uint) *(int*) i;
     if (data == 0U)
       return;
     Module1.free((void*) data);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool GrowVisualizerWndFactories(ATL.VisualizerWndFactoryArray* self, uint nNewSize)
+  internal static unsafe bool GrowVisualizerWndFactories(ATL.VisualizerWndFactoryArray* i, uint nNewSize)
   {
-    uint capacity = (uint) *(int*) ((byte*) self + 8);
+    uint capacity = (uint) *(int*) ((byte*) i + 8);
     if (nNewSize > capacity)
     {
-      if (*(void**) self == null)
+      if (*(void**) i == null)
       {
-        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        uint growStep = (uint) *(int*) ((byte*) i + 12);
         uint size = growStep <= nNewSize ? nNewSize : growStep;
         void* data = Module1.calloc(size, 4U);
-        *(void**) self = data;
+        *(void**) i = data;
         if (data == null)
           return false;
-        *(int*) ((byte*) self + 8) = (int) size;
+        *(int*) ((byte*) i + 8) = (int) size;
       }
       else
       {
-        uint growStep = (uint) *(int*) ((byte*) self + 12);
+        uint growStep = (uint) *(int*) ((byte*) i + 12);
         if (growStep == 0U)
         {
-          uint eighth = (uint) *(int*) ((byte*) self + 4) >> 3;
+          uint eighth = (uint) *(int*) ((byte*) i + 4) >> 3;
           growStep = eighth >= 4U ? (eighth <= 1024U ? eighth : 1024U) : 4U;
         }
         uint grown = growStep + capacity;
@@ -274,10 +274,10 @@ internal partial class Module1
         IAdhocVisualizerWndFactory** newData = (IAdhocVisualizerWndFactory**) Module1.calloc(newCapacity, 4U);
         if (newData == null)
           return false;
-        Module1.CopyVisualizerWndFactories(newData, (IAdhocVisualizerWndFactory**) *(int*) self, (uint) *(int*) ((byte*) self + 4));
-        Module1.free((void*) *(int*) self);
-        *(int*) self = (int) newData;
-        *(int*) ((byte*) self + 8) = (int) newCapacity;
+        Module1.CopyVisualizerWndFactories(newData, (IAdhocVisualizerWndFactory**) *(int*) i, (uint) *(int*) ((byte*) i + 4));
+        Module1.free((void*) *(int*) i);
+        *(int*) i = (int) newData;
+        *(int*) ((byte*) i + 8) = (int) newCapacity;
       }
     }
     return true;

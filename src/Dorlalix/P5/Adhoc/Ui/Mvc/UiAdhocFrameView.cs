@@ -16,9 +16,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// </summary>
     public unsafe P5AdhocVisualItem GetModel()
     {
-      IntPtr p = new IntPtr(*(int*) ((byte*) wnd + 88));
-      GCHandle s = (GCHandle) p;
-      return (P5AdhocVisualItem) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) wnd + 88)));
+      return (P5AdhocVisualItem) handle.Target;
     }
 
     public unsafe void VisualizerOnChange() => Module1.FrameVisualizerOnChange(wnd);

@@ -16,9 +16,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// </summary>
     public virtual unsafe AdhocVisualizer GetModel()
     {
-      IntPtr p = new IntPtr(*(int*) ((byte*) wnd + 92));
-      GCHandle s = (GCHandle) p;
-      return (AdhocVisualizer) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) wnd + 92)));
+      return (AdhocVisualizer) handle.Target;
     }
 
     /// <summary>
@@ -38,9 +37,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// </summary>
     public unsafe P5AdhocVisualItem GetModel()
     {
-      IntPtr p = new IntPtr(*(int*) ((byte*) wnd + 88));
-      GCHandle s = (GCHandle) p;
-      return (P5AdhocVisualItem) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) wnd + 88)));
+      return (P5AdhocVisualItem) handle.Target;
     }
 
     /// <summary>
@@ -77,9 +75,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     public unsafe IAdhocVisualItemView GetItemView(P5AdhocVisualItem itemModel)
     {
       AdhocVisualItemWnd* visualItemWnd = Module1.FindGridItemWnd(wnd, itemModel);
-      IntPtr p = new IntPtr(*(int*) ((byte*) visualItemWnd + 84));
-      GCHandle s = (GCHandle) p;
-      return(IAdhocVisualItemView) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) visualItemWnd + 84)));
+      return(IAdhocVisualItemView) handle.Target;
     }
   }
 }

@@ -15,9 +15,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// </summary>
     public virtual unsafe AdhocVisualizer GetModel()
     {
-      IntPtr p = new IntPtr(*(int*) ((byte*) wnd + 92));
-      GCHandle s = (GCHandle) p;
-      return (AdhocVisualizer) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) wnd + 92)));
+      return (AdhocVisualizer) handle.Target;
     }
 
     /// <summary>

@@ -13,9 +13,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
 
     public virtual unsafe AdhocVisualizer GetModel()
     {
-      IntPtr p = new IntPtr(*(int*) ((byte*) wnd + 92));
-      GCHandle s = (GCHandle) p;
-      return (AdhocVisualizer) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) wnd + 92)));
+      return (AdhocVisualizer) handle.Target;
     }
 
     public virtual DataFormat GetDesiredFormat() => DataFormat.DATA_FORMAT_CUBE_ARRAY;
@@ -32,9 +31,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
     /// </summary>
     public unsafe P5AdhocVisualItem GetModel()
     {
-      IntPtr p = new IntPtr(*(int*) ((byte*) wnd + 88));
-      GCHandle s = (GCHandle) p;
-      return (P5AdhocVisualItem) s.Target;
+      GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) wnd + 88)));
+      return (P5AdhocVisualItem) handle.Target;
     }
 
     /// <summary>
@@ -62,9 +60,8 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc
       AdhocVisualItemWnd* adhocVisualItemWnd = Module1.FindPageContentWnd(wnd, page);
       if (adhocVisualItemWnd != null)
       {
-        IntPtr p = new IntPtr(*(int*) ((byte*) adhocVisualItemWnd + 84));
-        GCHandle s = (GCHandle) p;
-        return (IAdhocVisualItemView) s.Target;
+        GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*) ((byte*) adhocVisualItemWnd + 84)));
+        return (IAdhocVisualItemView) handle.Target;
       }
       return (IAdhocVisualItemView) null;
     }
