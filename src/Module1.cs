@@ -817,7 +817,7 @@ internal partial class Module1
 			GCHandle viewHandle = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)frame + 84)));
 			IAdhocVisualItemView view = (IAdhocVisualItemView)viewHandle.Target;
 			GCHandle controllerHandle = GCHandle.FromIntPtr(new IntPtr(*(int*)((byte*)frame + 92)));
-			((AdhocController)controllerHandle.Target).OnFrameRefresh((IAdhocFrameView)(UiAdhocFrameView)view);
+			((AdhocController)controllerHandle.Target).OnFrameRefresh((UiAdhocFrameView)view);
 			return 1;
 		}
 		return 0;

@@ -41,7 +41,7 @@ namespace Dorlalix.P5.Adhoc.Ui
         else
         {
           // If allocation failed, a null lParam is still sent, so the handler must accept zero.
-          lParam = (GuiThreadWorkItemHolder*) 0;
+          lParam = null;
           constructed = true;
         }
       }
@@ -49,7 +49,7 @@ namespace Dorlalix.P5.Adhoc.Ui
       {
         // The holder is deleted only if ConstructWorkItemHolder threw before constructed was set.
         if (!constructed)
-          Module1.delete((void*) workItemHolderPtr);
+          Module1.delete(workItemHolderPtr);
       }
       // SendMessage blocks until the interface thread has run the item. Message 273 is WM_COMMAND
       // with id 1, handled by the GuiThreadWnd at offset 32.
@@ -79,14 +79,14 @@ namespace Dorlalix.P5.Adhoc.Ui
         }
         else
         {
-          lParam = (GuiThreadWorkItemHolder*) 0;
+          lParam = null;
           constructed = true;
         }
       }
       finally
       {
         if (!constructed)
-          Module1.delete((void*) workItemHolderPtr);
+          Module1.delete(workItemHolderPtr);
       }
       Module1.PostMessageW((HWND__*) *(int*) ((byte*) wnd + 32), 273U, 1U, (int) lParam);
     }

@@ -27,7 +27,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc {
             IntPtr h;
             // Module1.FindViewWnd resolves the child window for this view model; its handle sits at
             // offset 84.
-            global::AdhocVisualItemWnd* adhocVisualItemPtr = (global::AdhocVisualItemWnd*)global::Module1.FindViewWnd((void*)wnd, viewModel);
+            global::AdhocVisualItemWnd* adhocVisualItemPtr = (global::AdhocVisualItemWnd*)global::Module1.FindViewWnd(wnd, viewModel);
             h = new IntPtr(*(int*)((int)adhocVisualItemPtr + 84));
             System.Runtime.InteropServices.GCHandle gcHandle = (System.Runtime.InteropServices.GCHandle)h;
             return (IAdhocViewView)gcHandle.Target;

@@ -33,7 +33,7 @@ namespace Dorlalix.P5.Adhoc.Ui.Mvc {
             IntPtr h;
             // Module1.FindStackPanelItemWnd finds the child item window; the handle at offset 84
             // must target an IAdhocVisualItemView or the cast throws.
-            global::AdhocVisualItemWnd* itemWnd = global::Module1.FindStackPanelItemWnd((void*)wnd, itemModel);
+            global::AdhocVisualItemWnd* itemWnd = global::Module1.FindStackPanelItemWnd(wnd, itemModel);
             h = new IntPtr(*(int*)((int)itemWnd + 84));
             System.Runtime.InteropServices.GCHandle gcHandle = (System.Runtime.InteropServices.GCHandle)h;
             return (IAdhocVisualItemView)gcHandle.Target;
